@@ -39,7 +39,8 @@ internal static class Recook
         inv.RemoveItem(item);
         FoodItems.AddOrDrop(player, data);
 
-        player.Message(MessageHud.MessageType.TopLeft,
+        if (ModConfig.ShowPerkMessages.Value)
+            player.Message(MessageHud.MessageType.TopLeft,
             $"Recooked {data.m_stack} {name}: {CookingMath.Describe(playerTier)}", 0, data.GetIcon());
     }
 }
