@@ -75,8 +75,9 @@ public class ZRpc : IDisposable
         var pkg = new ZPackage();
         pkg.Write(method);
         foreach (ZPackage parameter in parameters) pkg.Write(parameter.GetArray());
-        m_writer.Write(pkg.GetArray().Length);
-        m_writer.Write(pkg.GetArray());
+        var data = pkg.GetArray();
+        m_writer.Write(data.Length);
+        m_writer.Write(data);
         m_writer.Flush();
         m_sentPackages++;
     }
