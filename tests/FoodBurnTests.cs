@@ -63,7 +63,7 @@ public class FoodBurnTests : GameTest
     }
 
     [Fact]
-    public void ANewTierIsAnnouncedOnceNotAtTheFirstSampleNorWhenOff()
+    public void ANewTierIsAnnouncedOnceNotAtTheFirstSampleAndNoPerkMessageWhenOff()
     {
         var player = Game.NewPlayer(55f);
         int shown = MessageHud.s_shown.Count;
@@ -74,7 +74,9 @@ public class FoodBurnTests : GameTest
         Set("ShowPerkMessages", false);
         player.m_skills.m_skillData[Skills.SkillType.Cooking] = 100f;
         Game.Run(2f);
+        Game.Grill.UseItem(player, Game.Give(player, Game.CookedMeat));
         Set("ShowPerkMessages", true);
+        Assert.Equal(5, Single(player).m_quality);
         Assert.Equal(shown + 1, MessageHud.s_shown.Count);
     }
 }
