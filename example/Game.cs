@@ -88,10 +88,9 @@ internal static class Game
     }
 
     /// <summary>Crafts the item's recipe in the crafting menu.</summary>
-    public static void Craft(Player player, ItemDrop prefab, ItemDrop.ItemData upgrade = null)
+    public static void Craft(Player player, ItemDrop prefab)
     {
         Gui.m_craftRecipe = ObjectDB.instance.GetRecipe(prefab.m_itemData);
-        Gui.m_craftUpgradeItem = upgrade;
         Gui.DoCrafting(player);
     }
 
