@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BepInEx.Configuration;
 
 namespace CookingPerks;
@@ -65,7 +66,7 @@ internal static class ModConfig
     public static ConfigEntry<bool> ShowPerkMessages;
 
     // Every [Server synced] value, in bind order (also the wire layout).
-    private static readonly System.Collections.Generic.List<SyncedValue> Synced = new System.Collections.Generic.List<SyncedValue>();
+    private static readonly List<SyncedValue> Synced = new List<SyncedValue>();
 
     public static bool IsServerControlled { get; private set; }
 
